@@ -1,0 +1,6 @@
+using System;
+
+namespace Renrelia.Hostpanel.Plugins.RealtimeRegister.Infrastructure.Wire;
+
+/// <summary>Body for POST /v2/orders:renew.</summary>
+internal sealed record RealtimeRegisterRenewWire(int Period, DateTimeOffset? ExpiryDate);
