@@ -32,7 +32,7 @@ internal sealed class RealtimeRegisterAccountOperations
 
         try
         {
-            RealtimeRegisterReply<RealtimeRegisterConnection> reply = await _api.ProbeAsync(connection, ct);
+            RealtimeRegisterReply reply = await _api.ProbeAsync(connection, ct);
             // NotFound and AccessDenied both count as rejected credentials. Any other refusal is
             // reported as the endpoint being unreachable.
             return reply.Failure switch

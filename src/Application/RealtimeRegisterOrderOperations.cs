@@ -309,7 +309,7 @@ internal sealed class RealtimeRegisterOrderOperations(
                 return OperationResult<RegistrarRefusalReason>.NotFound();
         }
 
-        RealtimeRegisterReply<RealtimeRegisterTransferInfo> reply =
+        RealtimeRegisterReply reply =
             await api.CancelProcessAsync(loaded.Connection, loaded.Value.ProcessId, ct);
         return reply.Failure is { } failure
             ? RealtimeRegisterOutcomes.ActionFailure(failure, RegistrarRefusalReason.OrderRefused)

@@ -38,7 +38,7 @@ internal sealed record RealtimeRegisterConnection
         }
 
         var environment = connection.TestMode
-            ? RealtimeRegisterEnvironment.OperationalTest
+            ? RealtimeRegisterEnvironment.Ote
             : RealtimeRegisterEnvironment.Production;
 
         // An ApiUrl that does not name this environment's host gives null, so a test-mode account

@@ -275,7 +275,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         var failure = RealtimeRegisterFailures.Classify(error, call.NotFoundIsAbsence);
         // The warning covers every other refusal, including one Classify cannot name. That one is
         // logged here and only then thrown below.
-        if (failure is not (RealtimeRegisterFailure.NameTaken or RealtimeRegisterFailure.NotFound))
+        if (failure is not (RealtimeRegisterFailure.ObjectExists or RealtimeRegisterFailure.NotFound))
             logger.LogWarning("Realtime Register refused {Operation} with HTTP {Status} and type {Type}.",
                 call.Operation, (int)reply.Status, error.Type ?? "none");
         // A refusal Classify cannot name is thrown rather than returned, so callers of a Refused

@@ -85,8 +85,8 @@ internal sealed class RealtimeRegisterHttp(IPanelTransport transport, TimeSpan d
     {
         PluginHttpFault.ResponseTooLarge => new RealtimeRegisterUnexpectedReplyException(operation, "the answer is longer than the limit"),
         PluginHttpFault.WrongHost => new RealtimeRegisterUnexpectedReplyException(operation, "the answer did not come from the API host"),
-        PluginHttpFault.TimedOut => new RealtimeRegisterUnavailableException(operation, RealtimeRegisterUnavailableKind.Timeout),
-        _ => new RealtimeRegisterUnavailableException(operation, RealtimeRegisterUnavailableKind.Unreachable),
+        PluginHttpFault.TimedOut => new RealtimeRegisterUnavailableException(operation, RealtimeRegisterUnavailableKind.Timeout, null),
+        _ => new RealtimeRegisterUnavailableException(operation, RealtimeRegisterUnavailableKind.Unreachable, null),
     };
 
     private static HttpRequestMessage Build(RealtimeRegisterConnection connection, RealtimeRegisterCall call)

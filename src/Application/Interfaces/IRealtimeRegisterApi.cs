@@ -28,7 +28,7 @@ internal interface IRealtimeRegisterApi
     Task<RealtimeRegisterReply<RealtimeRegisterOrderResult>> RegisterAsync(RealtimeRegisterConnection connection, RealtimeRegisterRegistration registration, CancellationToken ct);
 
     /// <summary>Reads a transfer's state.</summary>
-    Task<RealtimeRegisterReply<RealtimeRegisterTransferInfo?>> GetTransferAsync(RealtimeRegisterConnection connection, RealtimeRegisterDomainName domain, CancellationToken ct);
+    Task<RealtimeRegisterReply<RealtimeRegisterTransferInfo>> GetTransferAsync(RealtimeRegisterConnection connection, RealtimeRegisterDomainName domain, CancellationToken ct);
     Task<RealtimeRegisterReply<RealtimeRegisterOrderResult>> TransferAsync(RealtimeRegisterConnection connection, RealtimeRegisterTransfer transfer, CancellationToken ct);
     /// <summary>
     /// The term is counted in months; currentExpiry is nullable, so it can be left out.
