@@ -19,19 +19,9 @@ internal sealed class RealtimeRegisterSettingsOperations(
     /// <summary>
     /// Lifts the transfer lock, so the domain can leave with its EPP code.
     /// </summary>
-    public async Task<OperationResult<RegistrarRefusalReason>> InitiateOutgoingTransferAsync(
-        RegistrarDomainContext context, CancellationToken ct)
-    {
-        RealtimeRegisterLoaded<RealtimeRegisterDomainInfo> loaded = await loader.LoadDomainAsync(context.Connection, context.Domain, ct);
-        if (loaded.Failure is { } failure)
-        {
-            return RealtimeRegisterOutcomes.ActionFailure(failure, RegistrarRefusalReason.OperationFailed);
-        }
-
-        return loaded.Value.Locked
-            ? await ChangeAsync(loaded, new RealtimeRegisterDomainChange(Statuses: RealtimeRegisterStatusWords.WithLock(loaded.Value.Statuses, false)), RegistrarRefusalReason.OperationFailed, ct)
-            : OperationResult<RegistrarRefusalReason>.AlreadyDone();
-    }
+    public Task<OperationResult<RegistrarRefusalReason>> InitiateOutgoingTransferAsync(
+        RegistrarDomainContext context, CancellationToken ct) =>
+        SetRegistrarLockAsync(new RegistrarFlagContext(context.Connection, context.Domain, false), ct);
 
     /// <summary>The domain's auth code, as the registrar holds it.</summary>
     public async Task<ValueResult<RegistrarEppCode, RegistrarRefusalReason>> GetEppCodeAsync(
@@ -72,10 +62,10 @@ internal sealed class RealtimeRegisterSettingsOperations(
     }
 
     public Task<OperationResult<RegistrarRefusalReason>> SetAutoRenewAsync(RegistrarFlagContext context, CancellationToken ct) =>
-        SetFlagAsync(context, info => info.AutoRenew, (info, on) => new RealtimeRegisterDomainChange(AutoRenew: on), ct);
+        SetFlagAsync(context, info => info.AutoRenew, (_, on) => new RealtimeRegisterDomainChange(AutoRenew: on), ct);
 
     public Task<OperationResult<RegistrarRefusalReason>> SetWhoisPrivacyAsync(RegistrarFlagContext context, CancellationToken ct) =>
-        SetFlagAsync(context, info => info.Privacy, (info, on) => new RealtimeRegisterDomainChange(Privacy: on), ct);
+        SetFlagAsync(context, info => info.Privacy, (_, on) => new RealtimeRegisterDomainChange(Privacy: on), ct);
 
     /// <summary>The lock is a status word, so the whole status list is sent with the word set or cleared.</summary>
     public Task<OperationResult<RegistrarRefusalReason>> SetRegistrarLockAsync(RegistrarFlagContext context, CancellationToken ct) =>
