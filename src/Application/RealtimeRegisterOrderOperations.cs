@@ -152,7 +152,7 @@ internal sealed class RealtimeRegisterOrderOperations(
         // The code is trimmed first, so surrounding whitespace does not count. A code of only
         // spaces trims to length 0 and is refused, as is anything past 64 characters.
         string code = context.EppCode.Trim();
-        if (code.Length is < 1 or > 64)
+        if (code.Length is < RealtimeRegisterLimits.MinLength or > RealtimeRegisterLimits.MaxAuthCodeLength)
         {
             return Refused(RegistrarRefusalReason.InvalidTransferCode);
         }
@@ -227,7 +227,7 @@ internal sealed class RealtimeRegisterOrderOperations(
             // A held domain without an expiry cannot be compared with the recorded one, so it is
             // treated as an unexpected reply instead of being renewed a second time.
             DateTimeOffset? current = loaded.Value.ExpiresAt
-                ?? throw new RealtimeRegisterUnexpectedReplyException("GetDomain", "the domain shows no expiry");
+                ?? throw new RealtimeRegisterUnexpectedReplyException(RealtimeRegisterOperations.GetDomain, "the domain shows no expiry");
             // With a recorded expiry E and Years = 2, an expiry at E plus two years or later means
             // the renewal already went through, and anything earlier renews again.
             if (current >= recorded.AddYears(context.Years))

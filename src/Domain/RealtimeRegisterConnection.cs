@@ -50,12 +50,12 @@ internal sealed record RealtimeRegisterConnection
 
     // A login name or handle: 3 to 40 letters, digits or '-', '.', '@', '_'.
     public static bool IsHandle(string text) =>
-        text.Length is >= 3 and <= 40
+        text.Length is >= RealtimeRegisterLimits.MinHandleLength and <= RealtimeRegisterLimits.MaxHandleLength
         && text.All(character => char.IsAsciiLetterOrDigit(character) || character is '-' or '.' or '@' or '_');
 
     // At most 256 characters, each a letter, a digit or one of '+', '/', '=', '_', '-'.
     private static bool IsKey(string text) =>
-        text.Length is >= 1 and <= 256
+        text.Length is >= RealtimeRegisterLimits.MinLength and <= RealtimeRegisterLimits.MaxApiKeyLength
         && text.All(character => char.IsAsciiLetterOrDigit(character) || character is '+' or '/' or '=' or '_' or '-');
 
     // The environment's host, or one a host pointed this plugin at: https only, the default port, nothing after the host but a trailing slash.

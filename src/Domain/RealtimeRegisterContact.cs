@@ -121,16 +121,16 @@ internal sealed record RealtimeRegisterContact(
 
     //What Realtime Register would accept into its pool.
     private bool IsComplete() =>
-        this.IsText(this.Name, 255) &&
-        (this.Organization is null || this.Organization.Length <= 255) &&
-        this.AddressLines.Count is >= 1 and <= 3 &&
-        this.AddressLines.All(line => this.IsText(line, 255)) &&
-        this.IsText(this.PostalCode, 16) &&
-        this.IsText(this.City, 255) &&
-        (this.State is null || this.State.Length <= 255) &&
+        this.IsText(this.Name, RealtimeRegisterLimits.MaxContactText) &&
+        (this.Organization is null || this.Organization.Length <= RealtimeRegisterLimits.MaxContactText) &&
+        this.AddressLines.Count is >= 1 and <= RealtimeRegisterLimits.MaxAddressLines &&
+        this.AddressLines.All(line => this.IsText(line, RealtimeRegisterLimits.MaxContactText)) &&
+        this.IsText(this.PostalCode, RealtimeRegisterLimits.MaxPostalCode) &&
+        this.IsText(this.City, RealtimeRegisterLimits.MaxContactText) &&
+        (this.State is null || this.State.Length <= RealtimeRegisterLimits.MaxContactText) &&
         this.Country.Length == CountryCodeLength &&
         this.Country.All(char.IsAsciiLetterUpper) &&
-        this.Email.Length is >= 6 and <= 255 &&
+        this.Email.Length is >= RealtimeRegisterLimits.MinEmailLength and <= RealtimeRegisterLimits.MaxContactText &&
         this.Email.Contains('@');
 
     private string Fingerprint()
@@ -149,7 +149,7 @@ internal sealed record RealtimeRegisterContact(
     }
 
     private bool IsText(string text, int max) =>
-        text.Length >= 1 && text.Length <= max && !text.Any(char.IsControl);
+        text.Length >= RealtimeRegisterLimits.MinLength && text.Length <= max && !text.Any(char.IsControl);
 
     //Blank text becomes `null`, not an empty string.
     private static string? NullWhenBlank(string? text)

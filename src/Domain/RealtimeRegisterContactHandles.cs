@@ -13,9 +13,9 @@ internal sealed record RealtimeRegisterContactHandles(
     /// <summary>The three role contacts: admin, billing and tech.</summary>
     public IReadOnlyList<RealtimeRegisterDomainContact> RoleContacts() =>
     [
-        new("ADMIN", this.Admin),
-        new("BILLING", this.Billing),
-        new("TECH", this.Tech),
+        new(RealtimeRegisterContactRoles.Admin, this.Admin),
+        new(RealtimeRegisterContactRoles.Billing, this.Billing),
+        new(RealtimeRegisterContactRoles.Tech, this.Tech),
     ];
 
     /// <summary>
@@ -27,9 +27,9 @@ internal sealed record RealtimeRegisterContactHandles(
         // The registrant is compared as one handle. Each role is checked against the full contact
         // list, and roles other than these three are ignored.
         return info.Registrant == this.Registrant
-               && RoleIs(info, "ADMIN", this.Admin)
-               && RoleIs(info, "BILLING", this.Billing)
-               && RoleIs(info, "TECH", this.Tech);
+               && RoleIs(info, RealtimeRegisterContactRoles.Admin, this.Admin)
+               && RoleIs(info, RealtimeRegisterContactRoles.Billing, this.Billing)
+               && RoleIs(info, RealtimeRegisterContactRoles.Tech, this.Tech);
     }
 
     //The role must hold exactly the one handle; more than one handle in it

@@ -91,7 +91,7 @@ internal static class RealtimeRegisterDnsRecords
     /// <summary>The zone record Realtime Register holds for the caller's record.</summary>
     public static RealtimeRegisterZoneRecord ToZone(RegistrarDnsRecord record, RealtimeRegisterDomainName domain) =>
         new(
-            record.Host == "@"
+            record.Host == RealtimeRegisterHostName.Apex
                 ? domain.Name
                 : record.Host.ToLowerInvariant() + "." + domain.Name,
             Words[record.Type],
@@ -210,7 +210,7 @@ internal static class RealtimeRegisterDnsRecords
 
         if (normalised == domain.Name)
         {
-            return "@";
+            return RealtimeRegisterHostName.Apex;
         }
 
         var suffix = "." + domain.Name;

@@ -20,7 +20,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         CancellationToken ct)
     {
         // The requested name is handed to the reader together with the wire answer.
-        var call = new RealtimeRegisterCall("GetDomain", HttpMethod.Get,
+        var call = new RealtimeRegisterCall(RealtimeRegisterOperations.GetDomain, HttpMethod.Get,
             RealtimeRegisterPaths.Domain(domain.Name), null, NotFoundIsAbsence: true);
         return QueryAsync(connection, call,
             reply => RealtimeRegisterDomainReader.Read(domain, RealtimeRegisterJson.Read<RealtimeRegisterDomainWire>(call.Operation, reply.Body)),
@@ -33,9 +33,9 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         CancellationToken ct)
     {
         // `renewPrice` has to ride in the URL: without it the premium price goes unsaid.
-        var by = RealtimeRegisterPaths.WithFlag(RealtimeRegisterPaths.Check(domain.Name), "renewPrice");
+        var by = RealtimeRegisterPaths.WithFlag(RealtimeRegisterPaths.Check(domain.Name), RealtimeRegisterQueryKeys.RenewPrice);
         // A 404 here is not read as absence, unlike the other reads.
-        var call = new RealtimeRegisterCall("CheckAvailability", HttpMethod.Get, by, null, NotFoundIsAbsence: false);
+        var call = new RealtimeRegisterCall(RealtimeRegisterOperations.CheckAvailability, HttpMethod.Get, by, null, NotFoundIsAbsence: false);
         return QueryAsync(connection, call, reply => ReadAvailability(call.Operation, reply.Body), ct);
     }
 
@@ -47,7 +47,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         // The contact path is built from the connection's customer and the contact's own handle,
         // so the handle must be set before this call.
         var call = new RealtimeRegisterCall(
-            "CreateContact", HttpMethod.Post, RealtimeRegisterPaths.Contact(connection.Customer, contact.Handle),
+            RealtimeRegisterOperations.CreateContact, HttpMethod.Post, RealtimeRegisterPaths.Contact(connection.Customer, contact.Handle),
             RealtimeRegisterJson.Write(RealtimeRegisterContactMapper.ToWire(contact)), NotFoundIsAbsence: false);
         return ChangeAsync(connection, call, ct);
     }
@@ -57,7 +57,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         string handle,
         CancellationToken ct)
     {
-        var call = new RealtimeRegisterCall("GetContact", HttpMethod.Get,
+        var call = new RealtimeRegisterCall(RealtimeRegisterOperations.GetContact, HttpMethod.Get,
             RealtimeRegisterPaths.Contact(connection.Customer, handle), null, NotFoundIsAbsence: true);
         return QueryAsync(connection, call,
             reply => RealtimeRegisterContactMapper.FromWire(
@@ -71,7 +71,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         CancellationToken ct)
     {
         var call = new RealtimeRegisterCall(
-            "Register", HttpMethod.Post, RealtimeRegisterPaths.Domain(registration.Domain.Name),
+            RealtimeRegisterOperations.Register, HttpMethod.Post, RealtimeRegisterPaths.Domain(registration.Domain.Name),
             RealtimeRegisterJson.Write(RealtimeRegisterBodyMapper.Create(connection.Customer, registration)),
             NotFoundIsAbsence: false);
         // Only `201 Created` counts as a finished registration. Any other success, such as `200`,
@@ -85,7 +85,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         RealtimeRegisterDomainName domain,
         CancellationToken ct)
     {
-        var call = new RealtimeRegisterCall("GetTransfer", HttpMethod.Get,
+        var call = new RealtimeRegisterCall(RealtimeRegisterOperations.GetTransfer, HttpMethod.Get,
             RealtimeRegisterPaths.Transfer(domain.Name), null, NotFoundIsAbsence: true);
         return QueryAsync(connection, call,
             reply => RealtimeRegisterDomainReader.ReadTransfer(
@@ -99,7 +99,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         CancellationToken ct)
     {
         var call = new RealtimeRegisterCall(
-            "Transfer", HttpMethod.Post, RealtimeRegisterPaths.Transfer(transfer.Domain.Name),
+            RealtimeRegisterOperations.Transfer, HttpMethod.Post, RealtimeRegisterPaths.Transfer(transfer.Domain.Name),
             RealtimeRegisterJson.Write(RealtimeRegisterBodyMapper.Transfer(connection.Customer, transfer)),
             NotFoundIsAbsence: false);
         return QueryAsync(connection, call,
@@ -116,7 +116,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         // A given expiry is sent in UTC whatever offset it came with. A null expiry stays null in
         // the body.
         var call = new RealtimeRegisterCall(
-            "Renew", HttpMethod.Post, RealtimeRegisterPaths.Renew(domain.Name),
+            RealtimeRegisterOperations.Renew, HttpMethod.Post, RealtimeRegisterPaths.Renew(domain.Name),
             RealtimeRegisterJson.Write(new RealtimeRegisterRenewWire(months, currentExpiry?.ToUniversalTime())),
             NotFoundIsAbsence: false);
         // A renewal counts as finished on any success except `202`, which ReadOrder still turns
@@ -132,7 +132,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         CancellationToken ct)
     {
         var call = new RealtimeRegisterCall(
-            "UpdateDomain", HttpMethod.Post, RealtimeRegisterPaths.Update(domain.Name),
+            RealtimeRegisterOperations.UpdateDomain, HttpMethod.Post, RealtimeRegisterPaths.Update(domain.Name),
             RealtimeRegisterJson.Write(RealtimeRegisterBodyMapper.Update(change)), NotFoundIsAbsence: false);
         return ChangeAsync(connection, call, ct);
     }
@@ -142,7 +142,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         RealtimeRegisterDomainName domain,
         CancellationToken ct)
     {
-        var call = new RealtimeRegisterCall("GetZone", HttpMethod.Get, RealtimeRegisterPaths.Zone(domain.Name),
+        var call = new RealtimeRegisterCall(RealtimeRegisterOperations.GetZone, HttpMethod.Get, RealtimeRegisterPaths.Zone(domain.Name),
             null, NotFoundIsAbsence: true);
         return QueryAsync(connection, call, reply => ReadZone(call.Operation, reply.Body), ct);
     }
@@ -155,7 +155,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
     {
         // Records are mapped in the order given, so the body lists them as the caller did.
         var wire = new RealtimeRegisterZoneUpdateWire(records.Select(RealtimeRegisterRecordMapper.ToWire).ToList());
-        var call = new RealtimeRegisterCall("UpdateZone", HttpMethod.Post,
+        var call = new RealtimeRegisterCall(RealtimeRegisterOperations.UpdateZone, HttpMethod.Post,
             RealtimeRegisterPaths.ZoneUpdate(domain.Name), RealtimeRegisterJson.Write(wire),
             NotFoundIsAbsence: false);
         return ChangeAsync(connection, call, ct);
@@ -167,7 +167,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         CancellationToken ct)
     {
         // A cancel refused with 404 is not treated as absence.
-        var call = new RealtimeRegisterCall("CancelProcess", HttpMethod.Delete,
+        var call = new RealtimeRegisterCall(RealtimeRegisterOperations.CancelProcess, HttpMethod.Delete,
             RealtimeRegisterPaths.Process(processId), null, NotFoundIsAbsence: false);
         return ChangeAsync(connection, call, ct);
     }
@@ -177,7 +177,7 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         // The probe goes through ChangeAsync, so it reports only whether the credit lookup
         // succeeded. The credit figure itself is never read.
         var call = new RealtimeRegisterCall(
-            "GetCredit", HttpMethod.Get, RealtimeRegisterPaths.Credit(connection.Customer), null, NotFoundIsAbsence: true);
+            RealtimeRegisterOperations.GetCredit, HttpMethod.Get, RealtimeRegisterPaths.Credit(connection.Customer), null, NotFoundIsAbsence: true);
         return ChangeAsync(connection, call, ct);
     }
 

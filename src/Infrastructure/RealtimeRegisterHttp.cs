@@ -59,7 +59,7 @@ internal sealed class RealtimeRegisterHttp(IPanelTransport transport, TimeSpan d
 
             // The limit is 4 MiB (4 × 1024 × 1024 bytes). A longer answer becomes an
             // unexpected-reply error.
-            var body = await _http.ReadBoundedAsync(response, 4194304, Remaining(started), ct);
+            var body = await _http.ReadBoundedAsync(response, RealtimeRegisterLimits.MaxResponseBytes, Remaining(started), ct);
             // Encoding.UTF8 replaces invalid byte sequences instead of throwing, so a malformed
             // body surfaces later as a JSON failure.
             return new RealtimeRegisterHttpReply(response.StatusCode, Encoding.UTF8.GetString(body));
