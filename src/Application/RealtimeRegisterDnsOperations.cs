@@ -25,7 +25,7 @@ internal sealed class RealtimeRegisterDnsOperations
         // DnsZoneUnavailable is passed as the reason to use with a loader failure when listing.
         return zone.Failure is { } failure
             ? RealtimeRegisterOutcomes.ValueFailure<IReadOnlyList<RegistrarDnsRecord>>(failure, RegistrarRefusalReason.DnsZoneUnavailable)
-            : ValueResult<IReadOnlyList<RegistrarDnsRecord>, RegistrarRefusalReason>.Done(RealtimeRegisterDnsRecords.Visible(zone.Value!, zone.Name!));
+            : ValueResult<IReadOnlyList<RegistrarDnsRecord>, RegistrarRefusalReason>.Done(RealtimeRegisterDnsRecords.Visible(zone.Value, zone.Name));
     }
 
     public async Task<OperationResult<RegistrarRefusalReason>> AddDnsRecordAsync(RegistrarDnsRecordContext context, CancellationToken ct)
@@ -42,13 +42,13 @@ internal sealed class RealtimeRegisterDnsOperations
         }
 
         // A record that is already present gives AlreadyDone, so repeating an add sends no write.
-        if (RealtimeRegisterDnsRecords.Holds(zone.Value!, zone.Name!, context.Record))
+        if (RealtimeRegisterDnsRecords.Holds(zone.Value, zone.Name, context.Record))
         {
             return OperationResult<RegistrarRefusalReason>.AlreadyDone();
         }
 
         // The full record list of the zone as read is sent back, not a single record.
-        return await WriteAsync(zone, RealtimeRegisterDnsRecords.Added(zone.Value!, zone.Name!, context.Record), ct);
+        return await WriteAsync(zone, RealtimeRegisterDnsRecords.Added(zone.Value, zone.Name, context.Record), ct);
     }
 
     public async Task<OperationResult<RegistrarRefusalReason>> UpdateDnsRecordAsync(RegistrarDnsRecordUpdateContext context, CancellationToken ct)
@@ -65,12 +65,12 @@ internal sealed class RealtimeRegisterDnsOperations
             return RealtimeRegisterOutcomes.ActionFailure(failure, RegistrarRefusalReason.InvalidRegistrationData);
         }
 
-        RegistrarDnsRecord? existing = RealtimeRegisterDnsRecords.Visible(zone.Value!, zone.Name!).FirstOrDefault(record => RealtimeRegisterDnsRecords.Same(record, context.Current));
+        RegistrarDnsRecord? existing = RealtimeRegisterDnsRecords.Visible(zone.Value, zone.Name).FirstOrDefault(record => RealtimeRegisterDnsRecords.Same(record, context.Current));
         if (existing is null)
         {
             // If the old record is gone but the updated content is present, the update is taken as
             // already applied. Otherwise the result is NotFound.
-            return RealtimeRegisterDnsRecords.HoldsContent(zone.Value!, zone.Name!, context.Updated) ? OperationResult<RegistrarRefusalReason>.AlreadyDone() : OperationResult<RegistrarRefusalReason>.NotFound();
+            return RealtimeRegisterDnsRecords.HoldsContent(zone.Value, zone.Name, context.Updated) ? OperationResult<RegistrarRefusalReason>.AlreadyDone() : OperationResult<RegistrarRefusalReason>.NotFound();
         }
 
         // When the existing record already satisfies the update, no write is needed.
@@ -79,7 +79,7 @@ internal sealed class RealtimeRegisterDnsOperations
             return OperationResult<RegistrarRefusalReason>.AlreadyDone();
         }
 
-        IReadOnlyList<RealtimeRegisterZoneRecord> records = RealtimeRegisterDnsRecords.Replaced(zone.Value!, zone.Name!, context.Current, context.Updated);
+        IReadOnlyList<RealtimeRegisterZoneRecord> records = RealtimeRegisterDnsRecords.Replaced(zone.Value, zone.Name, context.Current, context.Updated);
         return await WriteAsync(zone, records, ct);
     }
 
@@ -97,19 +97,19 @@ internal sealed class RealtimeRegisterDnsOperations
         }
 
         // Deleting a record that is absent gives AlreadyDone, not NotFound.
-        if (!RealtimeRegisterDnsRecords.Holds(zone.Value!, zone.Name!, context.Record))
+        if (!RealtimeRegisterDnsRecords.Holds(zone.Value, zone.Name, context.Record))
         {
             return OperationResult<RegistrarRefusalReason>.AlreadyDone();
         }
 
-        return await WriteAsync(zone, RealtimeRegisterDnsRecords.Without(zone.Value!, zone.Name!, context.Record), ct);
+        return await WriteAsync(zone, RealtimeRegisterDnsRecords.Without(zone.Value, zone.Name, context.Record), ct);
     }
 
     private async Task<OperationResult<RegistrarRefusalReason>> WriteAsync(RealtimeRegisterLoaded<IReadOnlyList<RealtimeRegisterZoneRecord>> zone, IReadOnlyList<RealtimeRegisterZoneRecord> records, CancellationToken ct)
     {
         // This uses the connection and parsed name kept from the load, so the write goes to the
         // zone that was read. Both are set, because only Found results reach this point.
-        RealtimeRegisterFailure? failure = (await _api.UpdateZoneRecordsAsync(zone.Connection!, zone.Name!, records, ct)).Failure;
+        RealtimeRegisterFailure? failure = (await _api.UpdateZoneRecordsAsync(zone.Connection, zone.Name, records, ct)).Failure;
         return failure is not null ? RealtimeRegisterOutcomes.ActionFailure(failure.Value, RegistrarRefusalReason.InvalidRegistrationData) : OperationResult<RegistrarRefusalReason>.Done();
     }
 }

@@ -54,6 +54,6 @@ internal sealed class RealtimeRegisterDomainLoader
         RealtimeRegisterReply<T> reply = await read(connection, name);
         // Found keeps the connection and parsed name, so later writes can reuse them without
         // checking them again.
-        return reply.Failure is { } failure ? RealtimeRegisterLoaded<T>.Failed(failure) : RealtimeRegisterLoaded<T>.Found(connection, name, reply.Value!);
+        return reply.Failure is { } failure ? RealtimeRegisterLoaded<T>.Failed(failure) : RealtimeRegisterLoaded<T>.Found(connection, name, reply.Value);
     }
 }

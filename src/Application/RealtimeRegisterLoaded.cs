@@ -63,6 +63,6 @@ internal sealed class RealtimeRegisterLoaded<T> where T : class
     /// <summary>
     /// Returned rather than thrown so that both getters can use it after ?? as a throw expression.
     /// </summary>
-    private static System.InvalidOperationException NothingLoaded() =>
+    private static InvalidOperationException NothingLoaded() =>
         new("The read failed, so there is nothing loaded.");
 }

@@ -258,7 +258,7 @@ internal sealed class RealtimeRegisterOrderOperations(
         RealtimeRegisterLoaded<RealtimeRegisterDomainInfo> domain = await loader.LoadDomainAsync(context.Connection, context.Domain, ct);
         if (domain.Failure is null)
         {
-            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(OrderOf(domain.Value!));
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(OrderOf(domain.Value));
         }
 
         // Only NotFound falls through to the transfer record; every other failure is reported as
@@ -277,7 +277,7 @@ internal sealed class RealtimeRegisterOrderOperations(
         // Only an incoming transfer counts here. A pending one is reported as still waiting and
         // has no expiry, and an ended one is refused. Any other transfer state, with no domain
         // record, reads as not found.
-        return transfer.Value is { Incoming: true, State: RealtimeRegisterTransferState.Pending } incoming
+        return transfer.Value is { Incoming: true, State: RealtimeRegisterTransferState.Pending }
             ? ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(new RegistrarOrder(transfer.Name.Name, null, true))
             : transfer.Value is { Incoming: true, State: RealtimeRegisterTransferState.Ended }
                 ? Refused(RegistrarRefusalReason.OrderRefused)

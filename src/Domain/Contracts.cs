@@ -182,7 +182,7 @@ internal sealed record RealtimeRegisterDomainInfo(
     IReadOnlyList<string> Statuses,
     bool AutoRenew,
     bool Privacy,
-    string AuthCode,
+    string? AuthCode,
     DateTimeOffset? ExpiresAt)
 {
     public bool Locked => RealtimeRegisterStatusWords.IsLocked(Statuses);

@@ -1,5 +1,3 @@
-using System.Text.Json.Serialization;
-
 namespace Renrelia.Hostpanel.Plugins.RealtimeRegister.Domain;
 
 /// <summary>The payload of a domain registration.</summary>

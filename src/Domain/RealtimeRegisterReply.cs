@@ -49,7 +49,7 @@ internal sealed class RealtimeRegisterReply
     public RealtimeRegisterFailure? Failure { get; }
 
     /// <summary>The call answered.</summary>
-    public static readonly RealtimeRegisterReply Accepted = new((RealtimeRegisterFailure?)null);
+    public static readonly RealtimeRegisterReply Accepted = new(null);
 
     /// <summary>
     /// The answered case carries no data, so the single shared Accepted instance serves every

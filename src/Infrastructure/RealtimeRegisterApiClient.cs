@@ -33,9 +33,9 @@ internal sealed class RealtimeRegisterApiClient(RealtimeRegisterHttp http, ILogg
         CancellationToken ct)
     {
         // `renewPrice` has to ride in the URL: without it the premium price goes unsaid.
-        var by = RealtimeRegisterPaths.WithFlag(RealtimeRegisterPaths.Check(domain.Name), RealtimeRegisterQueryKeys.RenewPrice);
+        var path = RealtimeRegisterPaths.WithFlag(RealtimeRegisterPaths.Check(domain.Name), RealtimeRegisterQueryKeys.RenewPrice);
         // A 404 here is not read as absence, unlike the other reads.
-        var call = new RealtimeRegisterCall(RealtimeRegisterOperations.CheckAvailability, HttpMethod.Get, by, null, NotFoundIsAbsence: false);
+        var call = new RealtimeRegisterCall(RealtimeRegisterOperations.CheckAvailability, HttpMethod.Get, path, null, NotFoundIsAbsence: false);
         return QueryAsync(connection, call, reply => ReadAvailability(call.Operation, reply.Body), ct);
     }
 

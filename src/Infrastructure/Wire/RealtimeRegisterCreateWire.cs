@@ -24,7 +24,7 @@ internal sealed record RealtimeRegisterCreateWire(
     [property: JsonPropertyName("Period")] int Period,
     [property: JsonPropertyName("AutoRenew")] bool AutoRenew,
     [property: JsonPropertyName("PrivacyProtect")] bool PrivacyProtect,
-    [property: JsonPropertyName("Ns")] IReadOnlyList<string> Ns,
+    [property: JsonPropertyName("Ns")] IReadOnlyList<string>? Ns,
     [property: JsonPropertyName("Contacts")] IReadOnlyList<RealtimeRegisterDomainContactWire>? Contacts);
 
 /// <summary>
