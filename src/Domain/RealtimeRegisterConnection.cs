@@ -94,19 +94,4 @@ internal sealed record RealtimeRegisterConnection
 
         return true;
     }
-
-    public override string ToString()
-    {
-        var builder = new StringBuilder();
-        builder.Append("RealtimeRegisterConnection");
-        builder.Append(" { ");
-        if (PrintMembers(builder))
-        {
-            builder.Append(' ');
-        }
-
-        builder.Append('}');
-
-        return builder.ToString();
-    }
 }
