@@ -4,7 +4,7 @@ using System.Text.Json.Serialization;
 namespace Renrelia.Hostpanel.Plugins.RealtimeRegister.Infrastructure.Wire;
 
 /// <summary>
-/// Wire body for <c>POST /domains</c> (create_domain): customer, registrant,
+/// Wire body for <c>POST /v2/domains/{domainName}</c> (Register): customer, registrant,
 /// period, auto-renew, privacy protection, name servers and per-domain
 /// contacts.
 /// </summary>
@@ -28,7 +28,7 @@ internal sealed record RealtimeRegisterCreateWire(
     [property: JsonPropertyName("Contacts")] IReadOnlyList<RealtimeRegisterDomainContactWire>? Contacts);
 
 /// <summary>
-/// Wire body for <c>PATCH /domains/{domainName}</c> (update_domain): name
+/// Wire body for <c>POST /v2/domains/{domainName}/update</c> (UpdateDomain): name
 /// servers, auto-renew, privacy protection, status, registrant and contacts.
 /// </summary>
 /// <param name="Ns">Replacement name-server set, or null to leave unchanged.</param>
@@ -46,7 +46,7 @@ internal sealed record RealtimeRegisterDomainUpdateWire(
     [property: JsonPropertyName("Contacts")] IReadOnlyList<RealtimeRegisterDomainContactWire>? Contacts);
 
 /// <summary>
-/// Wire body for <c>GET /domains/{domainName}</c> (query_domain). Only the
+/// Wire body for <c>GET /v2/domains/{domainName}</c> (GetDomain). Only the
 /// members read by the plugin are declared.
 /// </summary>
 /// <param name="DomainName">Domain name as returned by the registrar.</param>
